@@ -90,13 +90,20 @@ namespace ColumbiaFirmwareUpdater.Tests
             });
         }
 
-        // a folder of two files, and the bytes of each by name
-        String FolderOfFiles(out byte[] first, out byte[] second)
+        // chooses a folder of two files for the button, then finds them whole in a:/<target>
+        void AssertFolderSent(String button, String target)
         {
             String folder = Directory.CreateDirectory(Path.Combine(work, "chosen")).FullName;
-            first = WriteFile(Path.Combine(folder, "one.wav"));
-            second = WriteFile(Path.Combine(folder, "two words.wav"));
-            return folder;
+            byte[] one = WriteFile(Path.Combine(folder, "one.wav"));
+            byte[] two = WriteFile(Path.Combine(folder, "two words.wav"));
+            Click("buttonConnect");
+            ChooseFolder(folder);
+
+            Click(button);
+            Click("buttonConnect");
+
+            Assert.AreEqual(one, Stored(target + "one.wav"));
+            Assert.AreEqual(two, Stored(target + "two words.wav"));
         }
 
         [Test]
@@ -174,16 +181,7 @@ namespace ColumbiaFirmwareUpdater.Tests
         [Test]
         public void InstallAudioFilesSendsTheFolderToThePrintersLanguage()
         {
-            byte[] one, two;
-            String folder = FolderOfFiles(out one, out two);
-            Click("buttonConnect");
-            ChooseFolder(folder);
-
-            Click("buttonAddAudio");
-            Click("buttonConnect");
-
-            Assert.AreEqual(one, Stored("RenreVo/audio/ENGLISH/one.wav"));
-            Assert.AreEqual(two, Stored("RenreVo/audio/ENGLISH/two words.wav"));
+            AssertFolderSent("buttonAddAudio", "RenreVo/audio/ENGLISH/");
             Assert.AreEqual("Audio downloaded", Control<Button>("buttonAddAudio").Text);
         }
 
@@ -209,16 +207,7 @@ namespace ColumbiaFirmwareUpdater.Tests
         [Test]
         public void AddDemoJobsSendsTheFolderToDemoJobs()
         {
-            byte[] one, two;
-            String folder = FolderOfFiles(out one, out two);
-            Click("buttonConnect");
-            ChooseFolder(folder);
-
-            Click("buttonJobs");
-            Click("buttonConnect");
-
-            Assert.AreEqual(one, Stored("RenreVo/Demo Jobs/one.wav"));
-            Assert.AreEqual(two, Stored("RenreVo/Demo Jobs/two words.wav"));
+            AssertFolderSent("buttonJobs", "RenreVo/Demo Jobs/");
         }
     }
 }
