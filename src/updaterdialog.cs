@@ -357,7 +357,7 @@ namespace ColumbiaFirmwareUpdater
                 buttonFactory.Enabled = true;
                 buttonJobs.Enabled = true;
 
-                if (string.Compare(labelBootloaderVer.Text, "0.3.3") <= 0)
+                if (new Version(labelBootloaderVer.Text) <= new Version("0.3.3"))
                 {
                     buttonFactory.Visible = false;
 
@@ -474,7 +474,7 @@ namespace ColumbiaFirmwareUpdater
                 else
                 {
                     factory_present = 0;
-                    if (String.Compare(version, "1.2.4") >= 0)
+                    if (new Version(version) >= new Version("1.2.4"))
                     {
                         buttonFactory.Text = "download factory.srec";
                         buttonFactory.Enabled = true;

@@ -137,12 +137,12 @@ namespace ColumbiaFirmwareUpdater.Tests
 
             Assert.AreEqual("Columbia", Control<Label>("labelModelName").Text);
             Assert.AreEqual("CD-000123", Control<Label>("labelSerialNumber").Text);
-            Assert.AreEqual("1.2.4", Control<Label>("labelFirmware").Text);
+            Assert.AreEqual("1.10.0", Control<Label>("labelFirmware").Text);
             Assert.AreEqual("2.0.1", Control<Label>("labelSTM8Ver").Text);
-            Assert.AreEqual("0.3.5", Control<Label>("labelBootloaderVer").Text);
+            Assert.AreEqual("0.10.0", Control<Label>("labelBootloaderVer").Text);
             foreach (String button in new[] { "buttonUpdateFirmware", "buttonAddAudio", "buttonFactory", "buttonJobs" })
                 Assert.IsTrue(Control<Button>(button).Enabled, button);
-            Assert.IsTrue(Control<Button>("buttonFactory").Visible);
+            Assert.IsTrue(Control<Button>("buttonFactory").Visible); // bootloader 0.10.0 is newer than 0.3.3
         }
 
         [Test]
@@ -193,7 +193,7 @@ namespace ColumbiaFirmwareUpdater.Tests
             Click("buttonConnect");
 
             Click("buttonFactory");
-            Assert.AreEqual("download factory.srec", button.Text);
+            Assert.AreEqual("download factory.srec", button.Text); // firmware 1.10.0 is newer than 1.2.4
 
             Click("buttonFactory");
             Click("buttonConnect");

@@ -24,8 +24,8 @@ namespace PrinterStandIn
 
         static readonly Dictionary<string, string> settings = new Dictionary<string, string>
         {
-            { "MODEL", "Columbia" }, { "SERIALNUMBER", "CD-000123" }, { "FWPRIMARY", "1.2.4" },
-            { "FWSECONDARY", "2.0.1" }, { "FWBOOTLOADER", "0.3.5" }, { "LANGUAGE", "ENGLISH" },
+            { "MODEL", "Columbia" }, { "SERIALNUMBER", "CD-000123" }, { "FWPRIMARY", "1.10.0" },
+            { "FWSECONDARY", "2.0.1" }, { "FWBOOTLOADER", "0.10.0" }, { "LANGUAGE", "ENGLISH" },
         };
 
         static string root;
