@@ -67,12 +67,12 @@ namespace ColumbiaFirmwareUpdater
         {
             ArrayList aPrinters = new System.Collections.ArrayList(System.Drawing.Printing.PrinterSettings.InstalledPrinters);
 
-            RegistryKey localMachine = Registry.CurrentUser;
+            RegistryKey currentUser = Registry.CurrentUser;
 
             String CP = "";
             try
             {
-                CP = (String)localMachine
+                CP = (String)currentUser
                     .OpenSubKey("SOFTWARE\\RenreVo\\ColumbiaToolbox")
                     .GetValue("CurrentPrinter");
             }
@@ -107,7 +107,7 @@ namespace ColumbiaFirmwareUpdater
                 // save in registry
                 try
                 {
-                    localMachine.CreateSubKey("SOFTWARE\\RenreVo\\ColumbiaToolbox")
+                    currentUser.CreateSubKey("SOFTWARE\\RenreVo\\ColumbiaToolbox")
                     .SetValue("CurrentPrinter", CP, RegistryValueKind.String);
                 }
                 catch
