@@ -82,12 +82,12 @@ namespace ColumbiaFirmwareUpdater
             }
 
             int idx = -1;
-            foreach (string pkInstalledPrinters in aPrinters)
+            foreach (string installedPrinter in aPrinters)
             {
-                if (!Program.IsSupportedPrinter(pkInstalledPrinters)) continue;
-                int index = comboPrinters.Items.Add(pkInstalledPrinters);
+                if (!Program.IsSupportedPrinter(installedPrinter)) continue;
+                int index = comboPrinters.Items.Add(installedPrinter);
 
-                if (RawPrinterHelper.HasConnection(pkInstalledPrinters))
+                if (RawPrinterHelper.HasConnection(installedPrinter))
                     idx = index;
             }
 
