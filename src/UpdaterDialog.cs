@@ -413,7 +413,7 @@ namespace ColumbiaFirmwareUpdater
             String cmd = "";
             String folderName = "RenreVo";
 
-            String langd = DINQUIRE("LANGUAGE");
+            String language = DINQUIRE("LANGUAGE");
 
             FolderBrowserDialog fb = new FolderBrowserDialog();
 
@@ -429,7 +429,7 @@ namespace ColumbiaFirmwareUpdater
 
                     long l = fi.Length;
 
-                    cmd = "\u001B%-12345X@PJL FSDOWNLOAD SIZE=" + String.Format("{0}",l) + " NAME=\"a:/" + folderName + "/audio/" + langd + "/" + fi.Name + "\"\n";
+                    cmd = "\u001B%-12345X@PJL FSDOWNLOAD SIZE=" + String.Format("{0}",l) + " NAME=\"a:/" + folderName + "/audio/" + language + "/" + fi.Name + "\"\n";
 
                     RawPrinterHelper.SendStringToPrinter(szPrinterName, cmd);
                     RawPrinterHelper.SendFileToPrinter(szPrinterName, fileName);
