@@ -211,7 +211,7 @@ namespace ColumbiaFirmwareUpdater
             this.buttonJobs.TabIndex = 45;
             this.buttonJobs.Text = "Add Demo Jobs";
             this.buttonJobs.UseVisualStyleBackColor = true;
-            this.buttonJobs.Click += new System.EventHandler(this.button1_Click);
+            this.buttonJobs.Click += new System.EventHandler(this.buttonJobs_Click);
             // 
             // UpdaterDialog
             // 

@@ -517,7 +517,7 @@ namespace ColumbiaFirmwareUpdater
 
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonJobs_Click(object sender, EventArgs e)
         {
             String pj;
             String folderName = "RenreVo";
